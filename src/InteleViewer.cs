@@ -118,6 +118,7 @@ namespace WelneTor
                     // Reads the value through the key's full name, so the opened key is used only
                     // to confirm that it exists.
                     object keyValue = Registry.GetValue(pathKey.Name, KeyName, null);
+                    pathKey.Close();
 
                     if (keyValue != null)
                     {
